@@ -330,8 +330,8 @@ namespace SupremaFirmware2DeviceConnector
                         {
                             IntPtr str = Marshal.StringToHGlobalAnsi(sPassword);
                             IntPtr hash = Marshal.AllocHGlobal(BS2Environment.BS2_PIN_HASH_SIZE);
-                            BS2ErrorCode result = (BS2ErrorCode)BS2_MakePinCode(_sdkContext, str, hash);
-                            if (BS2ErrorCode.BS_SDK_SUCCESS == result)
+                            BS2ErrorCode pinResult = (BS2ErrorCode)BS2_MakePinCode(_sdkContext, str, hash);
+                            if (BS2ErrorCode.BS_SDK_SUCCESS == pinResult)
                             {
                                 Marshal.Copy(hash, users[0].pin, 0, (int)BS2Environment.BS2_PIN_HASH_SIZE);
                                 Marshal.FreeHGlobal(str);
