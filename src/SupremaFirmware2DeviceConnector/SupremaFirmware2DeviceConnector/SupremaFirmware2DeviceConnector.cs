@@ -808,6 +808,9 @@ namespace SupremaFirmware2DeviceConnector
                                         sName = System.Text.Encoding.ASCII.GetString(usersEx[id].name).TrimEnd('\0');
                                         resort = this.GetUserExTemplates(usersEx[id], usersEx[id].user.numFingers);
                                         resortTable = this.GetFacesExTemplates(usersEx[id], usersEx[id].user.numFaces);
+                                        users[id].user = usersEx[id].user;
+                                        users[id].pin = usersEx[id].pin;
+                                        users[id].cardObjs = usersEx[id].cardObjs;
                                     }
                                     else
                                     {
@@ -1033,6 +1036,10 @@ namespace SupremaFirmware2DeviceConnector
         {
             DataTable table = AccessUtils.AccessUtils.GenerateUserInformationTable();
             DataTable resortTable = AccessUtils.AccessUtils.GenerateFingerTable();
+            foreach (DataRow row in this.BuildAllUserInfoTable(true, true).Select("EnrollNumber = '" + ID + "'"))
+            {
+                table.ImportRow(row);
+            }
             return table;
         }
 
