@@ -28,19 +28,19 @@ namespace Tests
         }
 
         [Fact]
-        public void ReadCardWithReturnGivesTheCardPresentedOrMinusOne()
+        public async Task ReadCardWithReturnGivesTheCardPresentedOrMinusOne()
         {
             Rig rig = Rig.Connect();
             Task<string> read = Task.Run(() => rig.Connector.ReadCardWithReturn());
             WhenScanWaits(rig.Terminal, () => rig.Terminal.PresentCard(98765432, 0));
-            Assert.Equal("98765432;0", read.Result);
+            Assert.Equal("98765432;0", await read);
 
             rig.Terminal.ScanTimeout = TimeSpan.FromMilliseconds(100);
             Assert.Equal("-1", rig.Connector.ReadCardWithReturn());
         }
 
         [Fact]
-        public void StartEnrollWithReturnGivesTwoScansOfOneFingerAskingAgainAfterALowQualityOne()
+        public async Task StartEnrollWithReturnGivesTwoScansOfOneFingerAskingAgainAfterALowQualityOne()
         {
             Rig rig = Rig.Connect();
             Task<byte[]> enroll = Task.Run(() => rig.Connector.StartEnrollWithReturn(7, 0));
@@ -48,18 +48,18 @@ namespace Tests
             WhenScanWaits(rig.Terminal, () => rig.Terminal.PlaceFinger(fingerA, 80, 0));
             WhenScanWaits(rig.Terminal, () => rig.Terminal.PlaceFinger(fingerA, 80, 0));
 
-            Assert.Equal(fingerA.Concat(fingerA), enroll.Result);
+            Assert.Equal(fingerA.Concat(fingerA), await enroll);
         }
 
         [Fact]
-        public void StartEnrollWithReturnGivesNothingForTwoDifferentFingers()
+        public async Task StartEnrollWithReturnGivesNothingForTwoDifferentFingers()
         {
             Rig rig = Rig.Connect();
             Task<byte[]> enroll = Task.Run(() => rig.Connector.StartEnrollWithReturn(7, 0));
             WhenScanWaits(rig.Terminal, () => rig.Terminal.PlaceFinger(fingerA, 80, 0));
             WhenScanWaits(rig.Terminal, () => rig.Terminal.PlaceFinger(fingerB, 80, 0));
 
-            Assert.Empty(enroll.Result);
+            Assert.Empty(await enroll);
         }
 
         [Fact]
