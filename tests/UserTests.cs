@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Xunit;
 
 namespace Tests
@@ -32,6 +34,8 @@ namespace Tests
             Assert.Equal("1001", user["EnrollNumber"]);
             Assert.Equal("Ana Silva", user["Name"]);
             Assert.Equal("12345678", user["CardNumber"]);
+            //the terminal keeps the PIN's hash, as the SDK makes it
+            Assert.Equal(SHA256.HashData(Encoding.ASCII.GetBytes("1234")), rig.Terminal.Users["1001"].Pin);
             DataTable fingers = (DataTable)user["Fingers"];
             DataTable userFaces = (DataTable)user["Faces"];
             if (faceEx)

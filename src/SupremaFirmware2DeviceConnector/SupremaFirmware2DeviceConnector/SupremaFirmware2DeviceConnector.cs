@@ -601,8 +601,14 @@ namespace SupremaFirmware2DeviceConnector
                     Array.Clear(users[0].pin, 0, 32);
                     if (Convert.ToBoolean(deviceInfo.pinSupported))
                     {
-                        byte[] bpassword = BitConverter.GetBytes(password);
-                        Array.Copy(bpassword, 0, users[0].pin, 0, bpassword.Length);
+                        IntPtr str = Marshal.StringToHGlobalAnsi(password.ToString());
+                        IntPtr hash = Marshal.AllocHGlobal(BS2Environment.BS2_PIN_HASH_SIZE);
+                        if (BS2ErrorCode.BS_SDK_SUCCESS == (BS2ErrorCode)BS2_MakePinCode(this._sdkContext, str, hash))
+                        {
+                            Marshal.Copy(hash, users[0].pin, 0, (int)BS2Environment.BS2_PIN_HASH_SIZE);
+                        }
+                        Marshal.FreeHGlobal(str);
+                        Marshal.FreeHGlobal(hash);
                     }
 
                     if (bS2User.numCards > 0)
