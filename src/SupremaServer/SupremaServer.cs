@@ -41,7 +41,16 @@ namespace SupremaServer
         {
             while (true)
             {
-                TcpClient terminal = await listener.AcceptTcpClientAsync();
+                TcpClient terminal;
+                try
+                {
+                    terminal = await listener.AcceptTcpClientAsync();
+                }
+                catch (SocketException)
+                {
+                    //only that connection failed: go on accepting the others
+                    continue;
+                }
                 lock (this.terminals)
                 {
                     this.terminals.Add(terminal);
