@@ -747,9 +747,9 @@ namespace SupremaFirmware2DeviceConnector
             {
                 this.StopRealTimeReads();
 
-                DataTable resortTable = this.ReadUser((uint)dwEnrollNumber);
+                DataTable userTable = this.ReadUser((uint)dwEnrollNumber);
                 this.StartRealTimeReads();
-                return resortTable;
+                return userTable;
             }
             catch (Exception ex)
             {
@@ -770,8 +770,8 @@ namespace SupremaFirmware2DeviceConnector
                 this.StopRealTimeReads();
 
                 DataTable table = AccessUtils.AccessUtils.GenerateUserInformationTable();
-                DataTable resort = new DataTable();
-                DataTable resortTable = new DataTable();
+                DataTable fingerTable = new DataTable();
+                DataTable facesTable = new DataTable();
 
                 IntPtr ptr = IntPtr.Zero;
                 uint numUsers = 0;
@@ -812,8 +812,8 @@ namespace SupremaFirmware2DeviceConnector
                                     {
                                         sIDUser = System.Text.Encoding.ASCII.GetString(usersEx[id].user.userID).TrimEnd('\0');
                                         sName = System.Text.Encoding.ASCII.GetString(usersEx[id].name).TrimEnd('\0');
-                                        resort = this.GetUserExTemplates(usersEx[id], usersEx[id].user.numFingers);
-                                        resortTable = this.GetFacesExTemplates(usersEx[id], usersEx[id].user.numFaces);
+                                        fingerTable = this.GetUserExTemplates(usersEx[id], usersEx[id].user.numFingers);
+                                        facesTable = this.GetFacesExTemplates(usersEx[id], usersEx[id].user.numFaces);
                                         users[id].user = usersEx[id].user;
                                         users[id].pin = usersEx[id].pin;
                                         users[id].cardObjs = usersEx[id].cardObjs;
@@ -822,8 +822,8 @@ namespace SupremaFirmware2DeviceConnector
                                     {
                                         sIDUser = System.Text.Encoding.ASCII.GetString(users[id].user.userID).TrimEnd('\0');
                                         sName = System.Text.Encoding.ASCII.GetString(users[id].name).TrimEnd('\0');
-                                        resort = this.GetUserTemplates(users[id], users[id].user.numFingers);
-                                        resortTable = this.GetFacesTemplates(users[id], users[id].user.numFaces);
+                                        fingerTable = this.GetUserTemplates(users[id], users[id].user.numFingers);
+                                        facesTable = this.GetFacesTemplates(users[id], users[id].user.numFaces);
                                     }
 
                                     int privilege = 0;
@@ -865,7 +865,7 @@ namespace SupremaFirmware2DeviceConnector
                                         rfid = "";
                                     }
 
-                                    table.Rows.Add(new object[] { sIDUser, sName, sPassword, privilege, Convert.ToBoolean(true), rfid, resort.Copy(), true, password, resortTable, new DataTable() });
+                                    table.Rows.Add(new object[] { sIDUser, sName, sPassword, privilege, Convert.ToBoolean(true), rfid, fingerTable.Copy(), true, password, facesTable, new DataTable() });
                                 }
                                 uId += remaining;
                                 p1 += (int)remaining * 32;
@@ -1041,7 +1041,6 @@ namespace SupremaFirmware2DeviceConnector
         private DataTable ReadUser(uint ID)
         {
             DataTable table = AccessUtils.AccessUtils.GenerateUserInformationTable();
-            DataTable resortTable = AccessUtils.AccessUtils.GenerateFingerTable();
             foreach (DataRow row in this.BuildAllUserInfoTable(true, true).Select("EnrollNumber = '" + ID + "'"))
             {
                 table.ImportRow(row);
