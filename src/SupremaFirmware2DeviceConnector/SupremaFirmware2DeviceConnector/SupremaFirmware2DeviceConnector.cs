@@ -350,7 +350,7 @@ namespace SupremaFirmware2DeviceConnector
                     users[0].settingEx.idAuthMode = 255;
 
                     users[0].setting.securityLevel = Convert.ToByte(3);
-                    Array.Clear(users[0].accessGroupId, 0, 16);
+                    Array.Clear(users[0].accessGroupId, 0, BS2Environment.BS2_MAX_NUM_OF_ACCESS_GROUP_PER_USER);
                     users[0].user.authGroupID = 0;
 
                     users[0].user.flag = 0;
@@ -501,7 +501,7 @@ namespace SupremaFirmware2DeviceConnector
                         users[0].faceObjs = System.IntPtr.Zero;
                     }
 
-                    Array.Clear(users[0].accessGroupId, 0, 16);
+                    Array.Clear(users[0].accessGroupId, 0, BS2Environment.BS2_MAX_NUM_OF_ACCESS_GROUP_PER_USER);
                     BS2ErrorCode result = (BS2ErrorCode)API.BS2_EnrollUserFaceEx(this._sdkContext, this.deviceID, users, 1, 1);
 
                     // Free pointers for user data
@@ -534,7 +534,7 @@ namespace SupremaFirmware2DeviceConnector
 
                     BS2User bS2User = Util.AllocateStructure<BS2User>();
                     BS2UserBlob[] users = Util.AllocateStructureArray<BS2UserBlob>(1);
-                    Array.Clear(bS2User.userID, 0, 32);
+                    Array.Clear(bS2User.userID, 0, BS2Environment.BS2_USER_ID_SIZE);
                     String sEnrollNumber = enrollNumber.ToString();
                     byte[] bStr = Encoding.UTF8.GetBytes(sEnrollNumber);
                     Array.Copy(bStr, 0, bS2User.userID, 0, bStr.Length);
@@ -598,7 +598,7 @@ namespace SupremaFirmware2DeviceConnector
                     {
                     }
 
-                    Array.Clear(users[0].pin, 0, 32);
+                    Array.Clear(users[0].pin, 0, BS2Environment.BS2_PIN_HASH_SIZE);
                     if (Convert.ToBoolean(deviceInfo.pinSupported))
                     {
                         IntPtr str = Marshal.StringToHGlobalAnsi(password.ToString());
@@ -697,7 +697,7 @@ namespace SupremaFirmware2DeviceConnector
                         users[0].faceObjs = System.IntPtr.Zero;
                     }
 
-                    Array.Clear(users[0].accessGroupId, 0, 16);
+                    Array.Clear(users[0].accessGroupId, 0, BS2Environment.BS2_MAX_NUM_OF_ACCESS_GROUP_PER_USER);
                     BS2ErrorCode result = (BS2ErrorCode)API.BS2_EnrolUser(this._sdkContext, this.deviceID, users, 1, 1);
 
 
@@ -868,7 +868,7 @@ namespace SupremaFirmware2DeviceConnector
                                     table.Rows.Add(new object[] { sIDUser, sName, sPassword, privilege, Convert.ToBoolean(true), rfid, fingerTable.Copy(), true, password, facesTable, new DataTable() });
                                 }
                                 uId += remaining;
-                                p1 += (int)remaining * 32;
+                                p1 += (int)remaining * BS2Environment.BS2_USER_ID_SIZE;
                             }
                             else
                             {
