@@ -19,7 +19,6 @@ namespace SupremaFirmware2DeviceConnector
 
         #region [APIVars]
         private const int USER_PAGE_SIZE = 1024;//maximo que pode ser pedido e usado pela API de uma vez
-        private const int TEMPLATE_SIZE = 384;
         private const int NUMBER_OF_SCANS = 2;
         private byte[] _templateFinal;
         API.OnLogReceived cbOnLogReceived = null;
@@ -333,7 +332,7 @@ namespace SupremaFirmware2DeviceConnector
                             BS2ErrorCode pinResult = (BS2ErrorCode)BS2_MakePinCode(_sdkContext, str, hash);
                             if (BS2ErrorCode.BS_SDK_SUCCESS == pinResult)
                             {
-                                Marshal.Copy(hash, users[0].pin, 0, (int)BS2Environment.BS2_PIN_HASH_SIZE);
+                                Marshal.Copy(hash, users[0].pin, 0, BS2Environment.BS2_PIN_HASH_SIZE);
                                 Marshal.FreeHGlobal(str);
                                 Marshal.FreeHGlobal(hash);
                             }
@@ -400,7 +399,7 @@ namespace SupremaFirmware2DeviceConnector
                     if (users[0].user.numCards > 0)
                     {
                         users[0].setting.cardAuthMode = Convert.ToByte(BS2CardAuthModeEnum.CSN_ONLY);
-                        users[0].cardObjs = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BS2CSNCard)) * (int)users[0].user.numCards);
+                        users[0].cardObjs = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BS2CSNCard)) * users[0].user.numCards);
                         IntPtr pCard = users[0].cardObjs;
                         Int64 _cardId = Int64.Parse(RFIDCardnumber);
                         string cardNumberHex = _cardId.ToString("X");
@@ -428,13 +427,13 @@ namespace SupremaFirmware2DeviceConnector
                     if (users[0].user.numFingers > 0)
                     {
                         users[0].setting.fingerAuthMode = Convert.ToByte(BS2FingerAuthModeEnum.FINGERPRINT_ONLY);
-                        users[0].fingerObjs = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BS2Fingerprint)) * (int)users[0].user.numFingers);
+                        users[0].fingerObjs = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(BS2Fingerprint)) * users[0].user.numFingers);
                         IntPtr pFinger = users[0].fingerObjs;
 
                         for (int i = 0; i < users[0].user.numFingers; i++)
                         {
                             byte fingerIdx = Convert.ToByte(i);
-                            byte fingerFlag = Convert.ToByte((int)BS2FingerprintFlagEnum.NORMAL_FINGER);
+                            byte fingerFlag = Convert.ToByte(BS2FingerprintFlagEnum.NORMAL_FINGER);
 
                             Marshal.WriteByte(pFinger, fingerIdx);
                             pFinger += 1;
@@ -605,7 +604,7 @@ namespace SupremaFirmware2DeviceConnector
                         IntPtr hash = Marshal.AllocHGlobal(BS2Environment.BS2_PIN_HASH_SIZE);
                         if (BS2ErrorCode.BS_SDK_SUCCESS == (BS2ErrorCode)BS2_MakePinCode(this._sdkContext, str, hash))
                         {
-                            Marshal.Copy(hash, users[0].pin, 0, (int)BS2Environment.BS2_PIN_HASH_SIZE);
+                            Marshal.Copy(hash, users[0].pin, 0, BS2Environment.BS2_PIN_HASH_SIZE);
                         }
                         Marshal.FreeHGlobal(str);
                         Marshal.FreeHGlobal(hash);
@@ -686,8 +685,8 @@ namespace SupremaFirmware2DeviceConnector
                             p1 += 2;
                             Marshal.WriteInt16(p1, (short)faceImageLen);
                             p1 += 4;
-                            Marshal.Copy(faceimageData, 0, p1, (int)BS2Environment.BS2_FACE_IMAGE_SIZE); // According to the SDK specification user can enroll face with only one image.
-                            p1 += (int)BS2Environment.BS2_FACE_IMAGE_SIZE;
+                            Marshal.Copy(faceimageData, 0, p1, BS2Environment.BS2_FACE_IMAGE_SIZE); // According to the SDK specification user can enroll face with only one image.
+                            p1 += BS2Environment.BS2_FACE_IMAGE_SIZE;
                             Marshal.Copy(templatesData, 0, p1, 90240);
                             p1 += 90240;
                         }
@@ -828,14 +827,6 @@ namespace SupremaFirmware2DeviceConnector
 
                                     int privilege = 0;
                                     int password = 1;//para forçar a ter senha
-                                    try
-                                    {
-                                        password = 1;
-                                    }
-                                    catch
-                                    {
-                                        password = 1;
-                                    }
 
                                     string sPassword = users[id].pin != null ? System.Text.Encoding.ASCII.GetString(users[id].pin).TrimEnd('\0') : "";
                                     sPassword = sPassword.Replace("\0", string.Empty);
@@ -865,7 +856,7 @@ namespace SupremaFirmware2DeviceConnector
                                         rfid = "";
                                     }
 
-                                    table.Rows.Add(new object[] { sIDUser, sName, sPassword, privilege, Convert.ToBoolean(true), rfid, fingerTable.Copy(), true, password, facesTable, new DataTable() });
+                                    table.Rows.Add(new object[] { sIDUser, sName, sPassword, privilege, true, rfid, fingerTable.Copy(), true, password, facesTable, new DataTable() });
                                 }
                                 uId += remaining;
                                 p1 += (int)remaining * BS2Environment.BS2_USER_ID_SIZE;
@@ -1079,7 +1070,7 @@ namespace SupremaFirmware2DeviceConnector
                 Int32 eventSize = Marshal.SizeOf(type);
                 bool loop = true;
                 UInt32 offset = 0;
-                UInt32 remaining = USER_PAGE_SIZE * 1;
+                UInt32 remaining = USER_PAGE_SIZE;
                 IntPtr logs = IntPtr.Zero;
                 UInt32 nLogCount = 0;
 
@@ -1088,7 +1079,7 @@ namespace SupremaFirmware2DeviceConnector
                 do
                 {
                     logs = IntPtr.Zero;
-                    BS2ErrorCode result = (BS2ErrorCode)API.BS2_GetLog(this._sdkContext, this.deviceID, offset, (UInt32)remaining, out logs, out nLogCount);
+                    BS2ErrorCode result = (BS2ErrorCode)API.BS2_GetLog(this._sdkContext, this.deviceID, offset, remaining, out logs, out nLogCount);
                     if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                     {
                         Console.WriteLine("Got error({0}).", result);
@@ -1520,9 +1511,8 @@ namespace SupremaFirmware2DeviceConnector
 
                 this.cbCardOnReadyToScan = new OnReadyToScan(ReadyToScanForCard);
                 BS2Card card;
-                BS2ErrorCode result = BS2ErrorCode.BS_SDK_SUCCESS;
                 this.LogMessage("Trying to scan card.");
-                result = (BS2ErrorCode)API.BS2_ScanCard(this._sdkContext, this.deviceID, out card, cbCardOnReadyToScan);
+                BS2ErrorCode result = (BS2ErrorCode)API.BS2_ScanCard(this._sdkContext, this.deviceID, out card, cbCardOnReadyToScan);
                 if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                 {
                     this.LogMessage("Read card error: " + result);
@@ -1531,9 +1521,7 @@ namespace SupremaFirmware2DeviceConnector
                 }
                 else
                 {
-                    BS2CSNCard csnCard;
-
-                    csnCard = (BS2CSNCard)Util.ConvertTo<BS2CSNCard>(card.cardUnion);
+                    BS2CSNCard csnCard = Util.ConvertTo<BS2CSNCard>(card.cardUnion);
 
                     // convert card number in hex format
                     var hexString = BitConverter.ToString(csnCard.data).Replace("-", "");
@@ -1810,14 +1798,11 @@ namespace SupremaFirmware2DeviceConnector
             try
             {
                 BS2FingerprintTemplateFormatEnum dataType = BS2FingerprintTemplateFormatEnum.FORMAT_SUPREMA;
-                String StrTemplate = String.Empty;
 
-                byte[] tmpData = new byte[TEMPLATE_SIZE];
                 _templateFinal = new byte[768];
 
                 BS2FingerprintConfig finger;
-                BS2ErrorCode result;
-                result = (BS2ErrorCode)API.BS2_GetFingerprintConfig(this._sdkContext, deviceID, out finger);
+                BS2ErrorCode result = (BS2ErrorCode)API.BS2_GetFingerprintConfig(this._sdkContext, deviceID, out finger);
                 if (result != BS2ErrorCode.BS_SDK_SUCCESS)
                 {
                     this.LogMessage("Got error, " + result);
@@ -2333,8 +2318,7 @@ namespace SupremaFirmware2DeviceConnector
 
         public override bool SupremaRemoveDoor()
         {
-            BS2ErrorCode result = BS2ErrorCode.BS_SDK_SUCCESS;
-            result = (BS2ErrorCode)BS2_RemoveAllDoor(this._sdkContext, this.deviceID);
+            BS2ErrorCode result = (BS2ErrorCode)BS2_RemoveAllDoor(this._sdkContext, this.deviceID);
             return result == BS2ErrorCode.BS_SDK_SUCCESS;
         }
 
@@ -2374,10 +2358,8 @@ namespace SupremaFirmware2DeviceConnector
 
             int size = Marshal.SizeOf(typeof(BS2Door));
             IntPtr p1 = Marshal.AllocHGlobal(size);
-            IntPtr p = p1;
 
-            Marshal.StructureToPtr(door, p, false);
-            p += size;
+            Marshal.StructureToPtr(door, p1, false);
 
             BS2ErrorCode result = (BS2ErrorCode)BS2_SetDoor(this._sdkContext, this.deviceID, p1, 1);
             LogMessage("SupremaAddDoor result: " + result);
