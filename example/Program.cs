@@ -1,4 +1,4 @@
-// The host program's part: a stand-in terminal, a SupremaServer and the connector, driven through its jobs.
+// The host program's part: a stand-in terminal, a SupremaServer and the connector, driven through each of its operations.
 using System;
 using System.Data;
 using SupremaFirmware2DeviceConnector;
